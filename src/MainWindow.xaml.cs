@@ -23,7 +23,7 @@ namespace RentaTia
             {
                 // The plugin is created late-bound from its COM class id, so it must be registered
                 // on the machine; otherwise GetTypeFromCLSID or CreateInstance throws and the
-                // catch leaves plugin null, making every later button throw.
+                // catch leaves plugin null and turns the buttons off.
                 Type pluginType = Type.GetTypeFromCLSID(new System.Guid("59556F72-2399-478E-83DA-D117C32E33BD"));
                 plugin = (WELBEZAPaymentPlugin)Activator.CreateInstance(pluginType);
                 plugin.loglevel = 2;
@@ -32,6 +32,10 @@ namespace RentaTia
             catch
             {
                 Res.Content = "Ошибка создания объекта";
+                foreach (Button button in ((Grid)Content).Children.OfType<Button>())
+                {
+                    button.IsEnabled = false;
+                }
             }
         }
         private void showconfig()
@@ -45,12 +49,25 @@ namespace RentaTia
             Res.Content = sb;
         }
 
+        private bool readnumber(TextBox box, out int value)
+        {
+            if (int.TryParse(box.Text, out value))
+            {
+                return true;
+            }
+            Res.Content = "Введите целое число";
+            return false;
+        }
+
         private void Open_Click(object sender, RoutedEventArgs e)
         {
             // Protocol is read on every open, so a change in the protocol box only takes effect
-            // after the next open. Non-numeric text throws FormatException here before open is
-            // called.
-            plugin.protocol = Convert.ToInt32(ProtocolInp.Text);
+            // after the next open. Non-numeric text is reported and open is not called.
+            if (!readnumber(ProtocolInp, out int protocol))
+            {
+                return;
+            }
+            plugin.protocol = protocol;
 
             int res = plugin.open();
             Res.Content = plugin.geterrstr(res);
@@ -69,10 +86,12 @@ namespace RentaTia
             string RRN = "";
             string Auth = "";
 
-            // Amount and check must be whole integers; empty or non-numeric text throws here,
+            // Amount and check must be whole integers; empty or non-numeric text is reported here,
             // before the plugin is touched.
-            int amt = Convert.ToInt32(AmountInp.Text);
-            int check = Convert.ToInt32(CheckInp.Text);
+            if (!readnumber(AmountInp, out int amt) || !readnumber(CheckInp, out int check))
+            {
+                return;
+            }
 
             plugin.cashier = CashierInp.Text;
 
@@ -90,8 +109,10 @@ namespace RentaTia
             // fills in; the box is then overwritten with what the plugin returns.
             string Auth = AuthInp.Text;
 
-            int amt = Convert.ToInt32(AmountInp.Text);
-            int check = Convert.ToInt32(CheckInp.Text);
+            if (!readnumber(AmountInp, out int amt) || !readnumber(CheckInp, out int check))
+            {
+                return;
+            }
 
             plugin.cashier = CashierInp.Text;
 
@@ -109,8 +130,10 @@ namespace RentaTia
             string RRN = RRNInp.Text;
             string Auth = "";
 
-            int amt = Convert.ToInt32(AmountInp.Text);
-            int check = Convert.ToInt32(CheckInp.Text);
+            if (!readnumber(AmountInp, out int amt) || !readnumber(CheckInp, out int check))
+            {
+                return;
+            }
 
             plugin.cashier = CashierInp.Text;
 
